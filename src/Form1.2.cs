@@ -109,7 +109,277 @@ namespace FlexOrder
 				return "false";
 			}
 		}
+		// 接続先、Cookie、通貨ペア名（添字は通貨ペアコード - 1）
+		private string baseUrl;
+		private CookieContainer cc;
+		private string[] arrayTsukaPair;
+		// 直前の新規注文で建った建玉番号（OCO決済注文に使う）
+		private string ocoBango;
+		private string ikkatsuMessage = "";
+		private string allDeleteMessage = "";
+		// 注文一覧ボタンのクリックか（自動更新の間だけ false）
+		private bool chumonListButtonClicked = true;
+		private string slippage;
+		private string sBid;
+		private string sAsk;
+		private int suryoOne;
+		private int tanniOne;
+		// 注文一覧を最後に自動更新した時刻
+		private DateTime chumonListTime = DateTime.Now;
+
+		public Form1()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// baseUrl + path に空の POST を送り、応答の XML を type のオブジェクトにして返す。
+		/// </summary>
+		private object postRequest(string path, Type type)
+		{
+			HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(baseUrl + path);
+			webReq.UserAgent = "FlexOrder";
+			webReq.Method = "POST";
+			webReq.CookieContainer = cc;
+			webReq.ContentType = "application/x-www-form-urlencoded";
+			webReq.ContentLength = 0;
+			using (HttpWebResponse res = (HttpWebResponse)webReq.GetResponse())
+			{
+				return new XmlSerializer(type).Deserialize(res.GetResponseStream());
+			}
+		}
+
+		//ログイン手順1～2：新しい Cookie でセッションを開始
+		private void Login1_2(string id)
+		{
+			try
+			{
+				cc = new CookieContainer();
+				baseUrl = Settings.Default.baseUrl;
+				postRequest("/ws/login.do?id=" + HttpUtility.UrlEncode(id), typeof(loginResponse));
+			}
+			catch ( UriFormatException)
+			{
+				textBox6.Text = "IDとPWを入力しログインを行ってください。(l)";
+				rateTimer.Enabled = false;
+			}
+			catch ( WebException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(w)";
+				rateTimer.Enabled = false;
+			}
+			catch ( SocketException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(s)";
+				rateTimer.Enabled = false;
+			}
+			catch (InvalidOperationException)
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(i)";
+				rateTimer.Enabled = false;
+			}
+		}
+
+		//ログイン手順3～5：ID/PW で認証し、OK 以外はメッセージを表示
+		private bool Login3_5(string id, string pw)
+		{
+			try
+			{
+				loginResponse result = (loginResponse)postRequest("/ws/auth.do?id=" + HttpUtility.UrlEncode(id) + "&pw=" + HttpUtility.UrlEncode(pw), typeof(loginResponse));
+				if (result.responseStatus == "OK")
+					return true;
+				textBox6.Text = result.message;
+			}
+			catch ( UriFormatException)
+			{
+				textBox6.Text = "IDとPWを入力しログインを行ってください。(l)";
+				rateTimer.Enabled = false;
+			}
+			catch ( WebException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(w)";
+				rateTimer.Enabled = false;
+			}
+			catch ( SocketException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(s)";
+				rateTimer.Enabled = false;
+			}
+			catch (InvalidOperationException)
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(i)";
+				rateTimer.Enabled = false;
+			}
+			return false;
+		}
+
+		private void Form1_Load(object sender, System.EventArgs e)
+		{
+			//起動時に表示するタブ
+			int tab;
+			if (int.TryParse(Settings.Default.opTab, out tab) && tab >= 0 && tab < tabControl1.TabCount)
+				tabControl1.SelectedIndex = tab;
+		}
+
+		//レート表示：選択中の通貨ペアの Bid/Ask をボタンに表示し、time_oc 秒ごとに注文一覧を更新
+		private void rateTimer_Tick(object sender, System.EventArgs e)
+		{
+			try
+			{
+				rateListResponse result = (rateListResponse)postRequest("/ws/fx/rateList.do", typeof(rateListResponse));
+				if (result.responseStatus != "OK")
+					textBox6.Text = result.message;
+				foreach (rateListItem item in result.rateListItem)
+				{
+					if (Convert.ToInt32(item.tsukaPair.tsukaPairCode) == comboBox4.SelectedIndex + 1)
+					{
+						sBid = item.bid;
+						sAsk = item.ask;
+						button1.Text = sBid;
+						button2.Text = sAsk;
+					}
+				}
+				int seconds;
+				if (int.TryParse(Settings.Default.time_oc, out seconds) && seconds > 0 && DateTime.Now >= chumonListTime.AddSeconds(seconds))
+				{
+					chumonListTime = DateTime.Now;
+					chumonListButtonClicked = false;
+					ChumonListButton_Click(sender, e);
+					chumonListButtonClicked = true;
+				}
+			}
+			catch ( UriFormatException)
+			{
+				textBox6.Text = "IDとPWを入力しログインを行ってください。(l)";
+				rateTimer.Enabled = false;
+			}
+			catch ( WebException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(w)";
+				rateTimer.Enabled = false;
+			}
+			catch ( SocketException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(s)";
+				rateTimer.Enabled = false;
+			}
+			catch (InvalidOperationException)
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(i)";
+				rateTimer.Enabled = false;
+			}
+		}
+
 		#region clicks
+
+		//ログイン：通貨ペア一覧を取得し、通貨ペアの選択肢に入れる
+		private void LoginButton_Click(object sender, System.EventArgs e)
+		{
+			Login1_2(textBox1.Text);
+			if (!Login3_5(textBox1.Text, textBox2.Text))
+				return;
+			try
+			{
+				tsukaPairListResponse result = (tsukaPairListResponse)postRequest("/ws/fx/tsukaPairList.do", typeof(tsukaPairListResponse));
+				if (result.responseStatus != "OK")
+				{
+					textBox6.Text = result.message;
+					return;
+				}
+				arrayTsukaPair = new string[result.tsukaPairListItem.Length];
+				foreach (tsukaPairListItem item in result.tsukaPairListItem)
+					arrayTsukaPair[Convert.ToInt32(item.tsukaPairCode) - 1] = item.tsukaPairName;
+				comboBox4.Items.Clear();
+				comboBox4.Items.AddRange(arrayTsukaPair);
+				DataGridViewComboBoxColumn pairColumn = (DataGridViewComboBoxColumn)dataGridView3.Columns[1];
+				pairColumn.Items.Clear();
+				pairColumn.Items.AddRange(arrayTsukaPair);
+				comboBox4.SelectedIndex = Math.Max(0, comboBox4.Items.IndexOf(Settings.Default.opString));
+				textBox6.Text = "ログインしました。通貨ペア " + comboBox4.SelectedItem + " を選択しました。";
+			}
+			catch ( UriFormatException)
+			{
+				textBox6.Text = "IDとPWを入力しログインを行ってください。(l)";
+				rateTimer.Enabled = false;
+			}
+			catch ( WebException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(w)";
+				rateTimer.Enabled = false;
+			}
+			catch ( SocketException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(s)";
+				rateTimer.Enabled = false;
+			}
+			catch (InvalidOperationException)
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(i)";
+				rateTimer.Enabled = false;
+			}
+		}
+
+		//データ更新：ログインしてレート表示を開始（間隔は time_ts 秒）
+		private void StartButton_Click(object sender, System.EventArgs e)
+		{
+			Login1_2(textBox1.Text);
+			if (Login3_5(textBox1.Text, textBox2.Text))
+			{
+				int seconds;
+				if (int.TryParse(Settings.Default.time_ts, out seconds) && seconds > 0)
+					rateTimer.Interval = seconds * 1000;
+				rateTimer.Enabled = true;
+				textBox6.Text = "レートの更新を開始しました。";
+			}
+		}
+
+		//建玉一覧
+		private void OrderedListButton_Click(object sender, System.EventArgs e)
+		{
+			tabControl1.SelectedIndex = 1;
+			dataGridView1.Rows.Clear();
+			Login1_2(textBox1.Text);
+			if (!Login3_5(textBox1.Text, textBox2.Text))
+				return;
+			try
+			{
+				tategyokuListResponse result = (tategyokuListResponse)postRequest("/ws/fx/tategyokuList.do", typeof(tategyokuListResponse));
+				if (result.responseStatus != "OK")
+				{
+					textBox6.Text = result.message;
+					return;
+				}
+				foreach (tategyokuListItem item in result.tategyokuListItem)
+				{
+					dataGridView1.Rows.Add(item.tategyokuBango, arrayTsukaPair[Convert.ToInt32(item.tsukaPair.tsukaPairCode) - 1], item.yakujoNichiji,
+						item.baibai == "0" ? "買" : "売", item.suryo, item.chumonSuryo, item.tategyokuRate, item.hyokaRate, item.ruikeiSwap, item.hyokaSoneki);
+				}
+				if (result.tategyokuListItem.Length > 0)
+					textBox6.Text = result.tategyokuListItem.Length + "件の建玉があります";
+				else
+					textBox6.Text = "建玉はありません";
+			}
+			catch ( UriFormatException)
+			{
+				textBox6.Text = "IDとPWを入力しログインを行ってください。(l)";
+				rateTimer.Enabled = false;
+			}
+			catch ( WebException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(w)";
+				rateTimer.Enabled = false;
+			}
+			catch ( SocketException )
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(s)";
+				rateTimer.Enabled = false;
+			}
+			catch (InvalidOperationException)
+			{
+				textBox6.Text = "情報を取得できません。ID/PW入力、Webサービス利用設定と通信状態を確認してください。(i)";
+				rateTimer.Enabled = false;
+			}
+		}
 
 		/// <summary>
 		/// Exits the whole application rather than calling a logout endpoint.

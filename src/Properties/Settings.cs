@@ -56,6 +56,19 @@ namespace FlexOrder.Properties
 				}
 			}
 			
+			/// <summary>
+			/// The web service's address. It is application-scoped, so it is read from App.config and
+			/// not saved per user.
+			/// </summary>
+			[global::System.Configuration.ApplicationScopedSettingAttribute()]
+			[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+			[global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8780")]
+			public string baseUrl {
+				get {
+					return ((string)(this["baseUrl"]));
+				}
+			}
+			
 			[global::System.Configuration.UserScopedSettingAttribute()]
 			[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 			[global::System.Configuration.DefaultSettingValueAttribute("")]
