@@ -17,10 +17,10 @@ namespace FlexOrder
 			label1.Location = new Point(20, 20);
 			label1.Text = Application.ProductName + "  バージョン " + Application.ProductVersion;
 			okButton.DialogResult = DialogResult.OK;
-			okButton.Location = new Point(100, 60);
+			okButton.Location = new Point(120, 60);
 			okButton.Text = "OK";
 			AcceptButton = okButton;
-			ClientSize = new Size(280, 100);
+			ClientSize = new Size(320, 100);
 			Controls.AddRange(new Control[] { label1, okButton });
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;

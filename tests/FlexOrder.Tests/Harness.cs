@@ -62,6 +62,11 @@ namespace FlexOrder.Tests
             typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, value);
         }
 
+        public object Invoke(string name, params object[] args)
+        {
+            return typeof(Form1).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args);
+        }
+
         public void Login(string pw = "demo")
         {
             Get<TextBox>("textBox1").Text = "demo";
