@@ -45,7 +45,7 @@ namespace FlexOrder
                 {
                     baibai = "1";
                 }
-                string sinkiUrl = baseUrl + "/ws/fx/nariyukiChumon.do" + "?tkt=" + tukaPt + "&bbt=" + baibai + "&thn=" + tanni + "&gnp=" + nowRate+" & slp = "+ slp;
+                string sinkiUrl = baseUrl + "/ws/fx/nariyukiChumon.do" + "?tkt=" + tukaPt + "&bbt=" + baibai + "&thn=" + tanni + "&gnp=" + nowRate + "&slp=" + slp;
                 HttpWebRequest sinki = (HttpWebRequest)WebRequest.Create(sinkiUrl);
                 sinki.UserAgent = "FlexOrder";
                 sinki.Method = "POST";
@@ -60,6 +60,7 @@ namespace FlexOrder
                 IsinkiChumonResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(nariyukiChumonResponse));
                 nariyukiChumonResponse sinkiObject = (nariyukiChumonResponse)sinkiSerializer.Deserialize(IsinkiChumonResponse);
+                sinkiResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = sinkiObject.responseStatus;
                 string message = sinkiObject.message;
                 string yakujoRate = sinkiObject.yakujoRate;
@@ -160,6 +161,7 @@ namespace FlexOrder
                 IsinkiResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(tsujoChumonResponse));
                 tsujoChumonResponse sinkiObject = (tsujoChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse);
+                sinkiResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = sinkiObject.responseStatus;
                 string message = sinkiObject.message;
                 if (baibai == "0")
@@ -219,6 +221,7 @@ namespace FlexOrder
                 IsinkiResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(nariyukiKessaiChumonResponse));
                 nariyukiKessaiChumonResponse sinkiObject = (nariyukiKessaiChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse);
+                sinkiResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = sinkiObject.responseStatus;
                 string message = sinkiObject.message;
                 ikkatsuMessage = ikkatsuMessage + "建玉番号 " + chumonBango + " " + tanni + "単位 " + responseStatus + " " + message + System.Environment.NewLine;
@@ -288,6 +291,7 @@ namespace FlexOrder
                 IkitevisoResponse = kitevisoResponse.GetResponseStream();
                 XmlSerializer kitevisoSerializer = new XmlSerializer(typeof(ocoKessaiChumonResponse));
                 ocoKessaiChumonResponse kitevisoObject = (ocoKessaiChumonResponse)kitevisoSerializer.Deserialize(IkitevisoResponse);
+                kitevisoResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = kitevisoObject.responseStatus;
                 string message = kitevisoObject.message;
                 // Only an "OK" status produces the detailed line. Any other status appends the
@@ -356,6 +360,7 @@ namespace FlexOrder
                 IchumonResponse = chumonResponse2.GetResponseStream();
                 XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
                 chumonListResponse responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse);
+                chumonResponse2.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string resStatus = responseDataChumon.responseStatus;
                 string meReport = responseDataChumon.message;
                 int i = 0;
@@ -666,6 +671,7 @@ namespace FlexOrder
                     IchumonResponse = chumonResponse2.GetResponseStream();
                     XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
                     chumonListResponse responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse);
+                    chumonResponse2.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                     string resStatus = responseDataChumon.responseStatus;
                     string meReport = responseDataChumon.message;
                     int i = 0;
@@ -746,6 +752,7 @@ namespace FlexOrder
                 Ikoshin = koshinResponse.GetResponseStream();
                 XmlSerializer koshinSerializer = new XmlSerializer(typeof(chumonTorikeshiResponse));
                 chumonTorikeshiResponse koshinObject = (chumonTorikeshiResponse)koshinSerializer.Deserialize(Ikoshin);
+                koshinResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string resStatus = koshinObject.responseStatus;
                 string meReport = koshinObject.message;
                 allDeleteMessage = allDeleteMessage + "注文番号：" + cn + " " + resStatus + " " + meReport + System.Environment.NewLine;

@@ -10,6 +10,8 @@ using System.Threading;
 using System.Windows.Forms;
 using FlexOrder;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FlexOrder.Tests
 {
     /// <summary>Form1 as Program starts it, against its own run of stubs/fxservice.py.</summary>
