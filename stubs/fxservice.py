@@ -23,6 +23,10 @@ PAIRS = [(1, "USD/JPY", 150.0, 10000), (2, "EUR/JPY", 160.0, 10000), (3, "GBP/JP
          (7, "CHF/JPY", 170.0, 10000), (8, "ZAR/JPY", 8.5, 100000), (9, "HKD/JPY", 19.3, 100000),
          (10, "EUR/USD", 1.08, 10000)]
 MIN_LOTS, MAX_LOTS, SPREAD_PIPS = 1, 100, 3
+# list wrappers written in every answer of these calls, NG too, since the client reads their Length
+LISTS = {"tsukaPairList": "tsukaPairList", "rateList": "rateList", "tategyokuList": "tategyokuList",
+         "chumonList": "chumonList", "nariyukiKessaiChumon": "kessaiChumonList",
+         "ocoKessaiChumon": "ocoKessaiChumonList"}
 
 
 def pip(code):
@@ -94,6 +98,8 @@ class Handler(BaseHTTPRequestHandler):
         root = ET.Element(("login" if name == "auth" else name) + "Response")
         status = add(root, "responseStatus", "OK")
         message = add(root, "message", "")
+        if name in LISTS:
+            add(root, LISTS[name])
         cookie = None
         with self.market.lock:
             try:
@@ -195,7 +201,7 @@ class Handler(BaseHTTPRequestHandler):
 
     # --- /ws/fx/ calls ---
     def fx_tsukaPairList(self, q, root, message):
-        items = add(root, "tsukaPairList")
+        items = root.find("tsukaPairList")
         for code, name, _, unit in PAIRS:
             item = add(items, "tsukaPairListItem", tsukaPairCode=code, tsukaPairName=name)
             add(item, "maxTorihikiSuryo", MAX_LOTS)
@@ -205,7 +211,7 @@ class Handler(BaseHTTPRequestHandler):
     def fx_rateList(self, q, root, message):
         m = self.market
         m.move()
-        items = add(root, "rateList")
+        items = root.find("rateList")
         for code, name, _, unit in PAIRS:
             item = add(items, "rateListItem")
             add(item, "tsukaPair", tsukaPairCode=code)
@@ -253,7 +259,7 @@ class Handler(BaseHTTPRequestHandler):
         pos["suryo"] -= suryo
         if pos["suryo"] == 0:
             del m.positions[pos["bango"]]
-        item = add(add(root, "kessaiChumonList"), "kessaiChumonListItem")
+        item = add(root.find("kessaiChumonList"), "kessaiChumonListItem")
         add(item, "chumonBango", order["bango"])
         add(item, "kessaiTategyokuBango", pos["bango"])
         message.text = "%sで決済しました。" % fmt(code, fill)
@@ -275,14 +281,14 @@ class Handler(BaseHTTPRequestHandler):
                   self.new_order(code, "1", side, suryo, stop, "2", expiry)]
         m.groups.append({"code": code, "type": "2", "orders": orders, "position": pos["bango"]})
         pos["chumon"] += suryo
-        item = add(add(root, "ocoKessaiChumonList"), "ocoKessaiChumonListItem")
+        item = add(root.find("ocoKessaiChumonList"), "ocoKessaiChumonListItem")
         add(item, "sashineChumonBango", orders[0]["bango"])
         add(item, "gyakusashiChumonBango", orders[1]["bango"])
         add(item, "kessaiTategyokuBango", pos["bango"])
         message.text = "OCO注文を受け付けました。"
 
     def fx_chumonList(self, q, root, message):
-        items = add(root, "chumonList")
+        items = root.find("chumonList")
         for group in self.market.groups:
             item = add(items, "chumonListItem")
             add(item, "tsukaPair", tsukaPairCode=group["code"])
@@ -315,7 +321,7 @@ class Handler(BaseHTTPRequestHandler):
 
     def fx_tategyokuList(self, q, root, message):
         m = self.market
-        items = add(root, "tategyokuList")
+        items = root.find("tategyokuList")
         for pos in m.positions.values():
             code = pos["code"]
             now = m.bid[code] if pos["baibai"] == "0" else m.ask(code)

@@ -14,6 +14,8 @@ namespace FlexOrder.Tests
                 h.Login("wrong");
                 Assert.Equal("IDまたはパスワードが正しくありません。", h.Get<TextBox>("textBox6").Text);
                 Assert.Empty(h.Get<ComboBox>("comboBox4").Items);
+                h.Get<Button>("ChumonListButton").PerformClick();
+                Assert.Equal("注文履歴はありません" + Environment.NewLine, h.Get<TextBox>("textBox6").Text);
 
                 h.Login();
                 ComboBox pair = h.Get<ComboBox>("comboBox4");
