@@ -46,8 +46,8 @@ namespace FlexOrder
 					res = (HttpWebResponse)webReq.GetResponse();      
 					int strresponse = (int)res.StatusCode; // HTTP レスポンスコード
 					Stream resStream = res.GetResponseStream();
-					// The request is sent a second time here and only the second response is
-					// deserialized. The first response is not closed.
+					// A second GetResponse returns the same response without sending again; it is
+					// closed once it has been read.
 					res = (HttpWebResponse)webReq.GetResponse();      
 					strresponse = (int)res.StatusCode; // HTTP レスポンスコード
 					resStream = res.GetResponseStream();
@@ -56,16 +56,16 @@ namespace FlexOrder
 
 					// An InvalidOperationException from a malformed or unexpected XML body is
 					// caught below along with the network errors.
-					yakujoListResponse result = (yakujoListResponse) serializer.Deserialize(resStream);
+					yakujoListResponse result;
+					using (res) result = (yakujoListResponse) serializer.Deserialize(resStream); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
 					string responseStatus =result.responseStatus;
 					string message =result.message;
 
 					int i = 0;
 
-					// If the response has no yakujoList element, yakujoListItem stays null and
-					// this line throws NullReferenceException, which none of the catch clauses
-					// handle.
-					for (; i < result.yakujoListItem.Length; i++)
+					// If the response has no yakujoList element, yakujoListItem stays null and is
+					// read as an empty list.
+					for (; result.yakujoListItem != null && i < result.yakujoListItem.Length; i++)
 					{
 						if (chumonNo == result.yakujoListItem[i].chumonBango)
 						{
@@ -112,7 +112,7 @@ namespace FlexOrder
 		// 接続先、Cookie、通貨ペア名（添字は通貨ペアコード - 1）
 		private string baseUrl;
 		private CookieContainer cc;
-		private string[] arrayTsukaPair;
+		private string[] arrayTsukaPair = new string[0];
 		// 直前の新規注文で建った建玉番号（OCO決済注文に使う）
 		private string ocoBango;
 		private string ikkatsuMessage = "";

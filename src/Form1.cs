@@ -59,8 +59,8 @@ namespace FlexOrder
                 sStatus = sinkiResponse.StatusCode;
                 IsinkiChumonResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(nariyukiChumonResponse));
-                nariyukiChumonResponse sinkiObject = (nariyukiChumonResponse)sinkiSerializer.Deserialize(IsinkiChumonResponse);
-                sinkiResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                nariyukiChumonResponse sinkiObject;
+                using (sinkiResponse) sinkiObject = (nariyukiChumonResponse)sinkiSerializer.Deserialize(IsinkiChumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = sinkiObject.responseStatus;
                 string message = sinkiObject.message;
                 string yakujoRate = sinkiObject.yakujoRate;
@@ -160,8 +160,8 @@ namespace FlexOrder
                 sStatus = sinkiResponse.StatusCode;
                 IsinkiResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(tsujoChumonResponse));
-                tsujoChumonResponse sinkiObject = (tsujoChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse);
-                sinkiResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                tsujoChumonResponse sinkiObject;
+                using (sinkiResponse) sinkiObject = (tsujoChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = sinkiObject.responseStatus;
                 string message = sinkiObject.message;
                 if (baibai == "0")
@@ -220,8 +220,8 @@ namespace FlexOrder
                 sStatus = sinkiResponse.StatusCode;
                 IsinkiResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(nariyukiKessaiChumonResponse));
-                nariyukiKessaiChumonResponse sinkiObject = (nariyukiKessaiChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse);
-                sinkiResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                nariyukiKessaiChumonResponse sinkiObject;
+                using (sinkiResponse) sinkiObject = (nariyukiKessaiChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = sinkiObject.responseStatus;
                 string message = sinkiObject.message;
                 ikkatsuMessage = ikkatsuMessage + "建玉番号 " + chumonBango + " " + tanni + "単位 " + responseStatus + " " + message + System.Environment.NewLine;
@@ -290,8 +290,8 @@ namespace FlexOrder
                 sStatus = kitevisoResponse.StatusCode;
                 IkitevisoResponse = kitevisoResponse.GetResponseStream();
                 XmlSerializer kitevisoSerializer = new XmlSerializer(typeof(ocoKessaiChumonResponse));
-                ocoKessaiChumonResponse kitevisoObject = (ocoKessaiChumonResponse)kitevisoSerializer.Deserialize(IkitevisoResponse);
-                kitevisoResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                ocoKessaiChumonResponse kitevisoObject;
+                using (kitevisoResponse) kitevisoObject = (ocoKessaiChumonResponse)kitevisoSerializer.Deserialize(IkitevisoResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string responseStatus = kitevisoObject.responseStatus;
                 string message = kitevisoObject.message;
                 // Only an "OK" status produces the detailed line. Any other status appends the
@@ -359,8 +359,8 @@ namespace FlexOrder
                 sStatus = chumonResponse2.StatusCode;
                 IchumonResponse = chumonResponse2.GetResponseStream();
                 XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
-                chumonListResponse responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse);
-                chumonResponse2.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                chumonListResponse responseDataChumon;
+                using (chumonResponse2) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string resStatus = responseDataChumon.responseStatus;
                 string meReport = responseDataChumon.message;
                 int i = 0;
@@ -560,12 +560,13 @@ namespace FlexOrder
                     }
                 }
                 // The message stays empty when nothing was checked, and also when every checked
-                // row ended in a caught exception. Both cases show the "not checked" notice.
-                if (ikkatsuMessage == "")
+                // row ended in a caught exception. Only the first shows the "not checked" notice;
+                // the failure stays in textBox6, which was cleared before the loop.
+                if (ikkatsuMessage == "" && textBox6.Text == "")
                 {
                     MessageBox.Show("チェックが入っていません。");
                 }
-                else
+                else if (ikkatsuMessage != "")
                 {
                     MessageBox.Show(ikkatsuMessage);
                 }
@@ -670,8 +671,8 @@ namespace FlexOrder
                     sStatus = chumonResponse2.StatusCode;
                     IchumonResponse = chumonResponse2.GetResponseStream();
                     XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
-                    chumonListResponse responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse);
-                    chumonResponse2.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                    chumonListResponse responseDataChumon;
+                    using (chumonResponse2) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                     string resStatus = responseDataChumon.responseStatus;
                     string meReport = responseDataChumon.message;
                     int i = 0;
@@ -695,13 +696,14 @@ namespace FlexOrder
                         j = 0;
                     }
                     // allDeleteMessage is filled only by chumonDelete calls that succeed. It is
-                    // empty when the list had no orders, and also when every cancel failed.
+                    // empty when the list had no orders, and also when every cancel failed; then
+                    // the failure stays in textBox6.
                     if (allDeleteMessage != "")
                     {
                         MessageBox.Show(allDeleteMessage);
                         allDeleteMessage = "";
                     }
-                    else
+                    else if (responseDataChumon.chumonListItem.Length == 0)
                     {
                         MessageBox.Show("取消可能な注文履歴はありません。");
                     }
@@ -751,8 +753,8 @@ namespace FlexOrder
                 sStatus = koshinResponse.StatusCode;
                 Ikoshin = koshinResponse.GetResponseStream();
                 XmlSerializer koshinSerializer = new XmlSerializer(typeof(chumonTorikeshiResponse));
-                chumonTorikeshiResponse koshinObject = (chumonTorikeshiResponse)koshinSerializer.Deserialize(Ikoshin);
-                koshinResponse.Close(); // 応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                chumonTorikeshiResponse koshinObject;
+                using (koshinResponse) koshinObject = (chumonTorikeshiResponse)koshinSerializer.Deserialize(Ikoshin); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string resStatus = koshinObject.responseStatus;
                 string meReport = koshinObject.message;
                 allDeleteMessage = allDeleteMessage + "注文番号：" + cn + " " + resStatus + " " + meReport + System.Environment.NewLine;

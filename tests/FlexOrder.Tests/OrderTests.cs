@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -180,6 +184,45 @@ namespace FlexOrder.Tests
                 shown = Harness.Answering(() => h.Get<Button>("button1").PerformClick())[0];
                 Assert.EndsWith("で指定してください。 OCO注文（決済）は正しく実行されませんでした", shown);
             }
+        }
+
+        [Fact]
+        public void BulkSendGoesOnAfterAnswersThatAreNotTheServiceXml()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            HttpListener page = new HttpListener();
+            page.Prefixes.Add(url);
+            page.Start();
+            new Thread(() =>
+            {
+                byte[] html = Encoding.UTF8.GetBytes("<html><body>" + new string('x', 100000) + "</body></html>");
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext answer = page.GetContext();
+                        answer.Response.OutputStream.Write(html, 0, html.Length);
+                        answer.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+            using (Harness h = new Harness(false))
+            {
+                Harness.Settings["baseUrl"] = url.TrimEnd('/');
+                DataGridView grid = h.Get<DataGridView>("dataGridView3");
+                for (int i = 0; i < 3; i++)
+                    grid.Rows.Add(true, "USD/JPY", "買", "", "成行", "1", "");
+                DateTime start = DateTime.Now;
+                Harness.Answering(() => h.Get<Button>("button3").PerformClick());
+                Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(20), "an unread answer held its connection");
+                Assert.EndsWith("(i)", h.Get<TextBox>("textBox6").Text);
+            }
+            page.Close();
         }
     }
 }
