@@ -34,12 +34,18 @@ namespace FlexOrder.Tests
             Application.DoEvents();
         }
 
-        void StartServer()
+        public static int FreePort()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
+            return port;
+        }
+
+        void StartServer()
+        {
+            int port = FreePort();
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs/fxservice.py")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -189,10 +188,7 @@ namespace FlexOrder.Tests
         [Fact]
         public void BulkSendGoesOnAfterAnswersThatAreNotTheServiceXml()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
+            string url = "http://localhost:" + Harness.FreePort() + "/";
             HttpListener page = new HttpListener();
             page.Prefixes.Add(url);
             page.Start();
