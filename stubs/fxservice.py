@@ -2,7 +2,7 @@
 """Stand-in for the broker's FX web service that FlexOrder calls (not the broker's own server).
 
 It speaks the protocol in design.md: every call is a POST with its values in the query string,
-and the answer is XML shaped like the response classes in src/Form1.2.cs. State (sessions,
+and the answer is XML shaped like the response classes in src/Form1.cs. State (sessions,
 rates, positions and orders) lives in memory while it runs.
 
     python3 stubs/fxservice.py [--port 8780] [--id demo] [--pw demo]
