@@ -27,9 +27,9 @@ namespace FlexOrder
                 // entries the last match wins, because the loop never breaks.
                 int tukaPt = 0;
                 int arrayPt = 1;
-                foreach (string strMos in arrayTsukaPair)
+                foreach (string pairName in arrayTsukaPair)
                 {
-                    if (tPair == strMos)
+                    if (tPair == pairName)
                     {
                         tukaPt = arrayPt;
                     }
@@ -118,9 +118,9 @@ namespace FlexOrder
                 // Same 1-based pair lookup as the market order, with 0 when the pair is not found.
                 int tukaPt = 0;
                 int arrayPt = 1;
-                foreach (string strMos in arrayTsukaPair)
+                foreach (string pairName in arrayTsukaPair)
                 {
-                    if (tPair == strMos)
+                    if (tPair == pairName)
                     {
                         tukaPt = arrayPt;
                     }
@@ -206,24 +206,24 @@ namespace FlexOrder
             {
                 Login1_2(textBox1.Text);
                 Login3_5(textBox1.Text, textBox2.Text);
-                string sinkiUrl = baseUrl + "/ws/fx/nariyukiKessaiChumon.do" + "?&tga[0].tgk=" + chumonBango + "&tga[0].thn=" + tanni;
-                HttpWebRequest sinki = (HttpWebRequest)WebRequest.Create(sinkiUrl);
-                sinki.UserAgent = "FlexOrder";
-                sinki.Method = "POST";
-                sinki.CookieContainer = cc;
-                sinki.ContentType = "application/x-www-form-urlencoded";
-                sinki.ContentLength = 0;
-                HttpWebResponse sinkiResponse = (HttpWebResponse)sinki.GetResponse();
-                HttpStatusCode sStatus = sinkiResponse.StatusCode;
-                Stream IsinkiResponse = sinkiResponse.GetResponseStream();
-                sinkiResponse = (HttpWebResponse)sinki.GetResponse();
-                sStatus = sinkiResponse.StatusCode;
-                IsinkiResponse = sinkiResponse.GetResponseStream();
-                XmlSerializer sinkiSerializer = new XmlSerializer(typeof(nariyukiKessaiChumonResponse));
-                nariyukiKessaiChumonResponse sinkiObject;
-                using (sinkiResponse) sinkiObject = (nariyukiKessaiChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
-                string responseStatus = sinkiObject.responseStatus;
-                string message = sinkiObject.message;
+                string hensaiUrl = baseUrl + "/ws/fx/nariyukiKessaiChumon.do" + "?&tga[0].tgk=" + chumonBango + "&tga[0].thn=" + tanni;
+                HttpWebRequest hensai = (HttpWebRequest)WebRequest.Create(hensaiUrl);
+                hensai.UserAgent = "FlexOrder";
+                hensai.Method = "POST";
+                hensai.CookieContainer = cc;
+                hensai.ContentType = "application/x-www-form-urlencoded";
+                hensai.ContentLength = 0;
+                HttpWebResponse hensaiResponse = (HttpWebResponse)hensai.GetResponse();
+                HttpStatusCode sStatus = hensaiResponse.StatusCode;
+                Stream IhensaiResponse = hensaiResponse.GetResponseStream();
+                hensaiResponse = (HttpWebResponse)hensai.GetResponse();
+                sStatus = hensaiResponse.StatusCode;
+                IhensaiResponse = hensaiResponse.GetResponseStream();
+                XmlSerializer hensaiSerializer = new XmlSerializer(typeof(nariyukiKessaiChumonResponse));
+                nariyukiKessaiChumonResponse hensaiObject;
+                using (hensaiResponse) hensaiObject = (nariyukiKessaiChumonResponse)hensaiSerializer.Deserialize(IhensaiResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                string responseStatus = hensaiObject.responseStatus;
+                string message = hensaiObject.message;
                 ikkatsuMessage = ikkatsuMessage + "建玉番号 " + chumonBango + " " + tanni + "単位 " + responseStatus + " " + message + System.Environment.NewLine;
             }
             catch (UriFormatException)
@@ -266,34 +266,34 @@ namespace FlexOrder
                 timeLimit = timeLimit.Replace("/", "");
                 string selectedTime = Convert.ToString(comboBox5.SelectedItem);
                 timeLimit = timeLimit + selectedTime;
-                string kitevisoUrl="";
+                string ocoUrl="";
                 // With checkBox6 cleared, expiry type 2 is sent with no date. With it ticked, type
                 // 3 is sent together with ykd.
                 if (!checkBox6.Checked)
                 {
-                    kitevisoUrl = baseUrl + "/ws/fx/ocoKessaiChumon.do" + "?tga[0].tgk=" + tBango + "&tga[0].thn=" + tanni + "&srp=" + sRate + "&grp=" + gRate + "&dat=2";
+                    ocoUrl = baseUrl + "/ws/fx/ocoKessaiChumon.do" + "?tga[0].tgk=" + tBango + "&tga[0].thn=" + tanni + "&srp=" + sRate + "&grp=" + gRate + "&dat=2";
                 }
                 else
                 {
-                    kitevisoUrl = baseUrl + "/ws/fx/ocoKessaiChumon.do" + "?tga[0].tgk=" + tBango + "&tga[0].thn=" + tanni + "&srp=" + sRate + "&grp=" + gRate + "&dat=3&ykd=" + timeLimit;
+                    ocoUrl = baseUrl + "/ws/fx/ocoKessaiChumon.do" + "?tga[0].tgk=" + tBango + "&tga[0].thn=" + tanni + "&srp=" + sRate + "&grp=" + gRate + "&dat=3&ykd=" + timeLimit;
                 }
-                HttpWebRequest kitevisoRequest = (HttpWebRequest)WebRequest.Create(kitevisoUrl);
-                kitevisoRequest.UserAgent = "FlexOrder";
-                kitevisoRequest.Method = "POST";
-                kitevisoRequest.CookieContainer = cc;
-                kitevisoRequest.ContentType = "application/x-www-form-urlencoded";
-                kitevisoRequest.ContentLength = 0;
-                HttpWebResponse kitevisoResponse = (HttpWebResponse)kitevisoRequest.GetResponse();
-                HttpStatusCode sStatus = kitevisoResponse.StatusCode;
-                Stream IkitevisoResponse = kitevisoResponse.GetResponseStream();
-                kitevisoResponse = (HttpWebResponse)kitevisoRequest.GetResponse();
-                sStatus = kitevisoResponse.StatusCode;
-                IkitevisoResponse = kitevisoResponse.GetResponseStream();
-                XmlSerializer kitevisoSerializer = new XmlSerializer(typeof(ocoKessaiChumonResponse));
-                ocoKessaiChumonResponse kitevisoObject;
-                using (kitevisoResponse) kitevisoObject = (ocoKessaiChumonResponse)kitevisoSerializer.Deserialize(IkitevisoResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
-                string responseStatus = kitevisoObject.responseStatus;
-                string message = kitevisoObject.message;
+                HttpWebRequest ocoRequest = (HttpWebRequest)WebRequest.Create(ocoUrl);
+                ocoRequest.UserAgent = "FlexOrder";
+                ocoRequest.Method = "POST";
+                ocoRequest.CookieContainer = cc;
+                ocoRequest.ContentType = "application/x-www-form-urlencoded";
+                ocoRequest.ContentLength = 0;
+                HttpWebResponse ocoResponse = (HttpWebResponse)ocoRequest.GetResponse();
+                HttpStatusCode sStatus = ocoResponse.StatusCode;
+                Stream IocoResponse = ocoResponse.GetResponseStream();
+                ocoResponse = (HttpWebResponse)ocoRequest.GetResponse();
+                sStatus = ocoResponse.StatusCode;
+                IocoResponse = ocoResponse.GetResponseStream();
+                XmlSerializer ocoSerializer = new XmlSerializer(typeof(ocoKessaiChumonResponse));
+                ocoKessaiChumonResponse ocoObject;
+                using (ocoResponse) ocoObject = (ocoKessaiChumonResponse)ocoSerializer.Deserialize(IocoResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                string responseStatus = ocoObject.responseStatus;
+                string message = ocoObject.message;
                 // Only an "OK" status produces the detailed line. Any other status appends the
                 // service message with no trailing newline.
                 if (responseStatus == "OK")
@@ -352,15 +352,15 @@ namespace FlexOrder
                 chumon.CookieContainer = cc;
                 chumon.ContentType = "application/x-www-form-urlencoded";
                 chumon.ContentLength = 0;
-                HttpWebResponse chumonResponse2 = (HttpWebResponse)chumon.GetResponse();
-                HttpStatusCode sStatus = chumonResponse2.StatusCode;
-                Stream IchumonResponse = chumonResponse2.GetResponseStream();
-                chumonResponse2 = (HttpWebResponse)chumon.GetResponse();
-                sStatus = chumonResponse2.StatusCode;
-                IchumonResponse = chumonResponse2.GetResponseStream();
+                HttpWebResponse chumonResponse = (HttpWebResponse)chumon.GetResponse();
+                HttpStatusCode sStatus = chumonResponse.StatusCode;
+                Stream IchumonResponse = chumonResponse.GetResponseStream();
+                chumonResponse = (HttpWebResponse)chumon.GetResponse();
+                sStatus = chumonResponse.StatusCode;
+                IchumonResponse = chumonResponse.GetResponseStream();
                 XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
                 chumonListResponse responseDataChumon;
-                using (chumonResponse2) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                using (chumonResponse) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                 string resStatus = responseDataChumon.responseStatus;
                 string meReport = responseDataChumon.message;
                 int i = 0;
@@ -383,8 +383,8 @@ namespace FlexOrder
                             string chumonSyurui = "";
                             string baibaiSyurui = "";
                             string chumonHouhou = "";
-                            string hatyucYoubou = "";
-                            string fuHouhou = "";
+                            string shikkoJoken = "";
+                            string jotai = "";
                             // tsukaPairCode is 1-based, so code 1 maps to arrayTsukaPair[0]. A
                             // code outside 1..length throws IndexOutOfRangeException, which none
                             // of the catches here handle.
@@ -425,33 +425,33 @@ namespace FlexOrder
                             }
                             if (responseDataChumon.chumonListItem[i].chumon[j].shikko == "0")
                             {
-                                hatyucYoubou = "成行";
+                                shikkoJoken = "成行";
                             }
                             else if (responseDataChumon.chumonListItem[i].chumon[j].shikko == "1")
                             {
-                                hatyucYoubou = "指値";
+                                shikkoJoken = "指値";
                             }
                             else if (responseDataChumon.chumonListItem[i].chumon[j].shikko == "2")
                             {
-                                hatyucYoubou = "逆指値";
+                                shikkoJoken = "逆指値";
                             }
                             // Codes 1, 2 and 4 are reasons an order did not go through. Every
                             // other value, including empty, is shown as accepted.
                             if (responseDataChumon.chumonListItem[i].chumon[j].fuseiritsuRiyu == "1")
                             {
-                                fuHouhou = "当社";
+                                jotai = "当社";
                             }
                             else if (responseDataChumon.chumonListItem[i].chumon[j].fuseiritsuRiyu == "2")
                             {
-                                fuHouhou = "期限切れ";
+                                jotai = "期限切れ";
                             }
                             else if (responseDataChumon.chumonListItem[i].chumon[j].fuseiritsuRiyu == "4")
                             {
-                                fuHouhou = "自動（システム）";
+                                jotai = "自動（システム）";
                             }
                             else
                             {
-                                fuHouhou = "受付済";
+                                jotai = "受付済";
                             }
                             // The column order here fixes the indexes used below: 2 is the order
                             // method and 7 is the execution type.
@@ -463,10 +463,10 @@ namespace FlexOrder
                                 baibaiSyurui,
                                 responseDataChumon.chumonListItem[i].chumon[j].hatchuSuryo,
                                 responseDataChumon.chumonListItem[i].chumon[j].chumonRate,
-                                hatyucYoubou,
+                                shikkoJoken,
                                 responseDataChumon.chumonListItem[i].chumon[j].hatchuNichiji,
                                 responseDataChumon.chumonListItem[i].chumon[j].yukoNichiji,
-                                fuHouhou
+                                jotai
                             );
                             j++;
                         }
@@ -664,15 +664,15 @@ namespace FlexOrder
                     chumon.CookieContainer = cc;
                     chumon.ContentType = "application/x-www-form-urlencoded";
                     chumon.ContentLength = 0;
-                    HttpWebResponse chumonResponse2 = (HttpWebResponse)chumon.GetResponse();
-                    HttpStatusCode sStatus = chumonResponse2.StatusCode;
-                    Stream IchumonResponse = chumonResponse2.GetResponseStream();
-                    chumonResponse2 = (HttpWebResponse)chumon.GetResponse();
-                    sStatus = chumonResponse2.StatusCode;
-                    IchumonResponse = chumonResponse2.GetResponseStream();
+                    HttpWebResponse chumonResponse = (HttpWebResponse)chumon.GetResponse();
+                    HttpStatusCode sStatus = chumonResponse.StatusCode;
+                    Stream IchumonResponse = chumonResponse.GetResponseStream();
+                    chumonResponse = (HttpWebResponse)chumon.GetResponse();
+                    sStatus = chumonResponse.StatusCode;
+                    IchumonResponse = chumonResponse.GetResponseStream();
                     XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
                     chumonListResponse responseDataChumon;
-                    using (chumonResponse2) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                    using (chumonResponse) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                     string resStatus = responseDataChumon.responseStatus;
                     string meReport = responseDataChumon.message;
                     int i = 0;
@@ -739,24 +739,24 @@ namespace FlexOrder
                 tabControl1.SelectedIndex = 0;
                 dataGridView2.Rows.Clear();
                 textBox3.Text = "";
-                string koshinUrl = baseUrl + "/ws/fx/chumonTorikeshi.do" + "?cmk=" + cn;
-                HttpWebRequest koshinRequest = (HttpWebRequest)WebRequest.Create(koshinUrl);
-                koshinRequest.UserAgent = "FlexOrder";
-                koshinRequest.Method = "POST";
-                koshinRequest.CookieContainer = cc;
-                koshinRequest.ContentType = "application/x-www-form-urlencoded";
-                koshinRequest.ContentLength = 0;
-                HttpWebResponse koshinResponse = (HttpWebResponse)koshinRequest.GetResponse();
-                HttpStatusCode sStatus = koshinResponse.StatusCode;
-                Stream Ikoshin = koshinResponse.GetResponseStream();
-                koshinResponse = (HttpWebResponse)koshinRequest.GetResponse();
-                sStatus = koshinResponse.StatusCode;
-                Ikoshin = koshinResponse.GetResponseStream();
-                XmlSerializer koshinSerializer = new XmlSerializer(typeof(chumonTorikeshiResponse));
-                chumonTorikeshiResponse koshinObject;
-                using (koshinResponse) koshinObject = (chumonTorikeshiResponse)koshinSerializer.Deserialize(Ikoshin); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
-                string resStatus = koshinObject.responseStatus;
-                string meReport = koshinObject.message;
+                string torikeshiUrl = baseUrl + "/ws/fx/chumonTorikeshi.do" + "?cmk=" + cn;
+                HttpWebRequest torikeshiRequest = (HttpWebRequest)WebRequest.Create(torikeshiUrl);
+                torikeshiRequest.UserAgent = "FlexOrder";
+                torikeshiRequest.Method = "POST";
+                torikeshiRequest.CookieContainer = cc;
+                torikeshiRequest.ContentType = "application/x-www-form-urlencoded";
+                torikeshiRequest.ContentLength = 0;
+                HttpWebResponse torikeshiResponse = (HttpWebResponse)torikeshiRequest.GetResponse();
+                HttpStatusCode sStatus = torikeshiResponse.StatusCode;
+                Stream Itorikeshi = torikeshiResponse.GetResponseStream();
+                torikeshiResponse = (HttpWebResponse)torikeshiRequest.GetResponse();
+                sStatus = torikeshiResponse.StatusCode;
+                Itorikeshi = torikeshiResponse.GetResponseStream();
+                XmlSerializer torikeshiSerializer = new XmlSerializer(typeof(chumonTorikeshiResponse));
+                chumonTorikeshiResponse torikeshiObject;
+                using (torikeshiResponse) torikeshiObject = (chumonTorikeshiResponse)torikeshiSerializer.Deserialize(Itorikeshi); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
+                string resStatus = torikeshiObject.responseStatus;
+                string meReport = torikeshiObject.message;
                 allDeleteMessage = allDeleteMessage + "注文番号：" + cn + " " + resStatus + " " + meReport + System.Environment.NewLine;
             }
             catch (UriFormatException)
