@@ -53,11 +53,7 @@ namespace FlexOrder
                 sinki.ContentType = "application/x-www-form-urlencoded";
                 sinki.ContentLength = 0;
                 HttpWebResponse sinkiResponse = (HttpWebResponse)sinki.GetResponse();
-                HttpStatusCode sStatus = sinkiResponse.StatusCode;
                 Stream IsinkiChumonResponse = sinkiResponse.GetResponseStream();
-                sinkiResponse = (HttpWebResponse)sinki.GetResponse();
-                sStatus = sinkiResponse.StatusCode;
-                IsinkiChumonResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(nariyukiChumonResponse));
                 nariyukiChumonResponse sinkiObject;
                 using (sinkiResponse) sinkiObject = (nariyukiChumonResponse)sinkiSerializer.Deserialize(IsinkiChumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
@@ -154,11 +150,7 @@ namespace FlexOrder
                 sinki.ContentType = "application/x-www-form-urlencoded";
                 sinki.ContentLength = 0;
                 HttpWebResponse sinkiResponse = (HttpWebResponse)sinki.GetResponse();
-                HttpStatusCode sStatus = sinkiResponse.StatusCode;
                 Stream IsinkiResponse = sinkiResponse.GetResponseStream();
-                sinkiResponse = (HttpWebResponse)sinki.GetResponse();
-                sStatus = sinkiResponse.StatusCode;
-                IsinkiResponse = sinkiResponse.GetResponseStream();
                 XmlSerializer sinkiSerializer = new XmlSerializer(typeof(tsujoChumonResponse));
                 tsujoChumonResponse sinkiObject;
                 using (sinkiResponse) sinkiObject = (tsujoChumonResponse)sinkiSerializer.Deserialize(IsinkiResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
@@ -214,11 +206,7 @@ namespace FlexOrder
                 hensai.ContentType = "application/x-www-form-urlencoded";
                 hensai.ContentLength = 0;
                 HttpWebResponse hensaiResponse = (HttpWebResponse)hensai.GetResponse();
-                HttpStatusCode sStatus = hensaiResponse.StatusCode;
                 Stream IhensaiResponse = hensaiResponse.GetResponseStream();
-                hensaiResponse = (HttpWebResponse)hensai.GetResponse();
-                sStatus = hensaiResponse.StatusCode;
-                IhensaiResponse = hensaiResponse.GetResponseStream();
                 XmlSerializer hensaiSerializer = new XmlSerializer(typeof(nariyukiKessaiChumonResponse));
                 nariyukiKessaiChumonResponse hensaiObject;
                 using (hensaiResponse) hensaiObject = (nariyukiKessaiChumonResponse)hensaiSerializer.Deserialize(IhensaiResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
@@ -284,11 +272,7 @@ namespace FlexOrder
                 ocoRequest.ContentType = "application/x-www-form-urlencoded";
                 ocoRequest.ContentLength = 0;
                 HttpWebResponse ocoResponse = (HttpWebResponse)ocoRequest.GetResponse();
-                HttpStatusCode sStatus = ocoResponse.StatusCode;
                 Stream IocoResponse = ocoResponse.GetResponseStream();
-                ocoResponse = (HttpWebResponse)ocoRequest.GetResponse();
-                sStatus = ocoResponse.StatusCode;
-                IocoResponse = ocoResponse.GetResponseStream();
                 XmlSerializer ocoSerializer = new XmlSerializer(typeof(ocoKessaiChumonResponse));
                 ocoKessaiChumonResponse ocoObject;
                 using (ocoResponse) ocoObject = (ocoKessaiChumonResponse)ocoSerializer.Deserialize(IocoResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
@@ -353,16 +337,10 @@ namespace FlexOrder
                 chumon.ContentType = "application/x-www-form-urlencoded";
                 chumon.ContentLength = 0;
                 HttpWebResponse chumonResponse = (HttpWebResponse)chumon.GetResponse();
-                HttpStatusCode sStatus = chumonResponse.StatusCode;
                 Stream IchumonResponse = chumonResponse.GetResponseStream();
-                chumonResponse = (HttpWebResponse)chumon.GetResponse();
-                sStatus = chumonResponse.StatusCode;
-                IchumonResponse = chumonResponse.GetResponseStream();
                 XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
                 chumonListResponse responseDataChumon;
                 using (chumonResponse) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
-                string resStatus = responseDataChumon.responseStatus;
-                string meReport = responseDataChumon.message;
                 int i = 0;
                 int j = 0;
                 // An empty list with no click leaves textBox6 blank. The earlier clear already
@@ -665,16 +643,10 @@ namespace FlexOrder
                     chumon.ContentType = "application/x-www-form-urlencoded";
                     chumon.ContentLength = 0;
                     HttpWebResponse chumonResponse = (HttpWebResponse)chumon.GetResponse();
-                    HttpStatusCode sStatus = chumonResponse.StatusCode;
                     Stream IchumonResponse = chumonResponse.GetResponseStream();
-                    chumonResponse = (HttpWebResponse)chumon.GetResponse();
-                    sStatus = chumonResponse.StatusCode;
-                    IchumonResponse = chumonResponse.GetResponseStream();
                     XmlSerializer serializerChumon = new XmlSerializer(typeof(chumonListResponse));
                     chumonListResponse responseDataChumon;
                     using (chumonResponse) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
-                    string resStatus = responseDataChumon.responseStatus;
-                    string meReport = responseDataChumon.message;
                     int i = 0;
                     int j = 0;
                     while (i < ((responseDataChumon.chumonListItem).Length))
@@ -747,11 +719,7 @@ namespace FlexOrder
                 torikeshiRequest.ContentType = "application/x-www-form-urlencoded";
                 torikeshiRequest.ContentLength = 0;
                 HttpWebResponse torikeshiResponse = (HttpWebResponse)torikeshiRequest.GetResponse();
-                HttpStatusCode sStatus = torikeshiResponse.StatusCode;
                 Stream Itorikeshi = torikeshiResponse.GetResponseStream();
-                torikeshiResponse = (HttpWebResponse)torikeshiRequest.GetResponse();
-                sStatus = torikeshiResponse.StatusCode;
-                Itorikeshi = torikeshiResponse.GetResponseStream();
                 XmlSerializer torikeshiSerializer = new XmlSerializer(typeof(chumonTorikeshiResponse));
                 chumonTorikeshiResponse torikeshiObject;
                 using (torikeshiResponse) torikeshiObject = (chumonTorikeshiResponse)torikeshiSerializer.Deserialize(Itorikeshi); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）

@@ -44,13 +44,7 @@ namespace FlexOrder
 					webReq.ContentLength = 0;   // POST送信するデータの長さ
 					HttpWebResponse res;
 					res = (HttpWebResponse)webReq.GetResponse();      
-					int strresponse = (int)res.StatusCode; // HTTP レスポンスコード
 					Stream resStream = res.GetResponseStream();
-					// A second GetResponse returns the same response without sending again; it is
-					// closed once it has been read.
-					res = (HttpWebResponse)webReq.GetResponse();      
-					strresponse = (int)res.StatusCode; // HTTP レスポンスコード
-					resStream = res.GetResponseStream();
 					XmlSerializer serializer =
                     new XmlSerializer(typeof(yakujoListResponse));
 
@@ -58,8 +52,6 @@ namespace FlexOrder
 					// caught below along with the network errors.
 					yakujoListResponse result;
 					using (res) result = (yakujoListResponse) serializer.Deserialize(resStream); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
-					string responseStatus =result.responseStatus;
-					string message =result.message;
 
 					int i = 0;
 
