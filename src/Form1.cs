@@ -836,20 +836,6 @@ namespace FlexOrder
 						textBox7.Enabled = true;
 
 
-						string comButton2Name = Convert.ToString(dataGridView1.Rows[0].Cells[1].Value);
-						int j = 0;
-
-						// j ends as the pair's index in arrayTsukaPair, or as the array length if
-						// the pair is missing. It is not used afterwards.
-						foreach (string item in arrayTsukaPair)
-						{
-							if (comButton2Name == item)
-							{
-								break;
-							}
-							j++;
-						}
-
 						textBox7.Text = Convert.ToString(dataGridView1.Rows[0].Cells[0].Value);
 						textBox9.Text = Convert.ToString(tanniOne);
 						button1.PerformClick();
@@ -871,18 +857,6 @@ namespace FlexOrder
 						radioButton6.Checked = true;
 						textBox7.Enabled = true;
 
-
-						string comButton1Name = Convert.ToString(dataGridView1.Rows[0].Cells[1].Value);
-						int j = 0;
-
-						foreach (string item in arrayTsukaPair)
-						{
-							if (comButton1Name == item)
-							{
-								break;
-							}
-							j++;
-						}
 
 						textBox7.Text = Convert.ToString(dataGridView1.Rows[0].Cells[0].Value);
 						textBox9.Text = Convert.ToString(tanniOne);
