@@ -345,18 +345,17 @@ namespace FlexOrder
                 int j = 0;
                 // An empty list with no click leaves textBox6 blank. The earlier clear already
                 // emptied it.
-                if ((responseDataChumon.chumonListItem).Length == 0 && chumonListButtonClicked)
+                if (responseDataChumon.chumonListItem.Length == 0 && chumonListButtonClicked)
                 {
                     textBox6.Text = "注文履歴はありません。" + System.Environment.NewLine;
                 }
-                else if (0 < (((responseDataChumon.chumonListItem).Length)))
+                else if (0 < responseDataChumon.chumonListItem.Length)
                 {
-                    while (i < ((responseDataChumon.chumonListItem).Length))
+                    while (i < responseDataChumon.chumonListItem.Length)
                     {
                         // Each list item can hold several orders, as in IFD or OCO groups. j is
-                        // reset after each item, at 406, so the inner loop restarts for the next
-                        // item.
-                        while (j < ((responseDataChumon.chumonListItem[i].chumon).Length))
+                        // reset after each item, so the inner loop restarts for the next item.
+                        while (j < responseDataChumon.chumonListItem[i].chumon.Length)
                         {
                             string chumonSyurui = "";
                             string baibaiSyurui = "";
@@ -452,10 +451,10 @@ namespace FlexOrder
                         j = 0;
                     }
                 }
-                if (((responseDataChumon.chumonListItem).Length) > 0 && chumonListButtonClicked)
+                if (responseDataChumon.chumonListItem.Length > 0 && chumonListButtonClicked)
                 {
                     // This counts list items, not single orders, so an OCO group counts once.
-                    textBox6.Text = Convert.ToString(((responseDataChumon.chumonListItem).Length)) + "件の注文があります" + System.Environment.NewLine;
+                    textBox6.Text = responseDataChumon.chumonListItem.Length + "件の注文があります" + System.Environment.NewLine;
                 }
                 else if (chumonListButtonClicked)
                 {
@@ -649,9 +648,9 @@ namespace FlexOrder
                     using (chumonResponse) responseDataChumon = (chumonListResponse)serializerChumon.Deserialize(IchumonResponse); // 読み取りが失敗しても応答を閉じて接続を解放（Mono は閉じるまで接続を保持する）
                     int i = 0;
                     int j = 0;
-                    while (i < ((responseDataChumon.chumonListItem).Length))
+                    while (i < responseDataChumon.chumonListItem.Length)
                     {
-                        while (j < ((responseDataChumon.chumonListItem[i].chumon).Length))
+                        while (j < responseDataChumon.chumonListItem[i].chumon.Length)
                         {
                             chumonDelete(responseDataChumon.chumonListItem[i].chumon[j].chumonBango);
                             // The one-second pause depends on the outer index i, not on each

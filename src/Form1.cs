@@ -724,10 +724,10 @@ namespace FlexOrder
 		//***** 現在レート反映ボタンクリック用処理　ここから *****
 		private void button5_Click(object sender, EventArgs e)
 		{
-			textBox14.Text = Convert.ToString(sBid);
+			textBox14.Text = sBid;
 			// Both fields take the bid, even on the buy-side pair whose new orders fill at the
 			// ask.
-			textBox15.Text = Convert.ToString(sBid);
+			textBox15.Text = sBid;
 		}
 		/* ここまで */
 
